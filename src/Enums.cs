@@ -1,0 +1,8 @@
+namespace KrPosSpSDK
+{
+    public enum OrderType
+    {
+        Extend,
+        Internal
+    }
+}
