@@ -13,6 +13,12 @@ namespace KrPosSpSDK
         public string Data { get; protected set; }
         public byte[] Source { get; protected set; }
 
+        static DataFrame()
+        {
+            //gbk needs the code page provider outside .NET Framework
+            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+        }
+
         public static DataFrame Parse(byte[] data)
         {
             if (data == null || data.Length < 11)
