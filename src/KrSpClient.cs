@@ -163,7 +163,7 @@ namespace KrPosSpSDK
                         continue;
                     }
                 }
-                i += 2;
+                i++;
             }
             return dataset;
         }

@@ -67,6 +67,15 @@ namespace KrPosSpSDK.Tests
         }
 
         [Fact]
+        public void FindsFrameAfterStrayByte()
+        {
+            var a = new StartPayCommand(100, "shop").format();
+            var buffer = new[] { (byte)0x00 }.Concat(a).ToList();
+            Assert.Equal(new[] { a }, KrSpClient.parse(buffer));
+            Assert.Empty(buffer);
+        }
+
+        [Fact]
         public void KeepsPartialFrameUntilItsRestArrives()
         {
             var a = new StartPayCommand(100, "shop").format();
