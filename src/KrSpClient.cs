@@ -126,6 +126,10 @@ namespace KrPosSpSDK
         public void Close()
         {
             this.logger.Warn("app close sp!");
+            lock (this)
+            {
+                this.clientSp.Close();
+            }
         }
         //分包
         public static List<byte[]> parse(List<byte> package)
