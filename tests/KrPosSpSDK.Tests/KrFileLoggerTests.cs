@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using Xunit;
 
 namespace KrPosSpSDK.Tests
@@ -19,11 +18,11 @@ namespace KrPosSpSDK.Tests
                 logger.Error(new InvalidOperationException("boom"));
                 var file = Assert.Single(Directory.GetFiles(dir));
                 Assert.Matches(@"^\d{4}-\d\d-\d\d-\d\d\.log$", Path.GetFileName(file));
-                var text = File.ReadAllText(file);
+                var lines = File.ReadAllLines(file);
                 var stamp = @"^\[\d{4}-\d\d-\d\d \d\d:\d\d:\d\d\.\d{3}\]-";
-                Assert.Matches(stamp + @"\[INFO\] hello\r?$", text.Split('\n')[0]);
-                Assert.Matches(stamp + @"\[WARNING\] careful\r?$", text.Split('\n')[1]);
-                Assert.Matches(stamp + @"\[ERROR\] System.InvalidOperationException: boom", text.Split('\n')[2]);
+                Assert.Matches(stamp + @"\[INFO\] hello$", lines[0]);
+                Assert.Matches(stamp + @"\[WARNING\] careful$", lines[1]);
+                Assert.Matches(stamp + @"\[ERROR\] System.InvalidOperationException: boom", lines[2]);
             }
             finally
             {
