@@ -59,7 +59,14 @@ namespace KrPosSpSDK
                             if (action != null)
                             {
                                 logger.Info(string.Format("invoke start Callback:RecvData, seq:{0}", dataFrame.Seq));
-                                action(this, new KrRcvDataEvent<DataFrame>(dataFrame));
+                                try
+                                {
+                                    action(this, new KrRcvDataEvent<DataFrame>(dataFrame));
+                                }
+                                catch (Exception ex)
+                                {
+                                    logger.Error(ex);
+                                }
                                 logger.Info(string.Format("invoke end Callback:RecvData, seq:{0}", dataFrame.Seq));
                             }
                         }
@@ -85,7 +92,15 @@ namespace KrPosSpSDK
                 bool hasData = false;
                 foreach (var pkg in packageList)
                 {
-                    var tmp = DataFrame.Parse(pkg);
+                    DataFrame tmp = null;
+                    try
+                    {
+                        tmp = DataFrame.Parse(pkg);
+                    }
+                    catch (Exception ex)
+                    {
+                        this.logger.Error(ex);
+                    }
                     if (tmp != null)
                     {
                         lock (this.dataBuffer)

@@ -77,6 +77,19 @@ namespace KrPosSpSDK.Tests
         }
 
         [Fact]
+        public void BadFrameOrThrowingHandlerLosesNoOtherReply()
+        {
+            client.RecvData += (sender, e) => throw new Exception("handler failed");
+            client.Start();
+            var bad = new DataFrame(1, 2, 2, "{}").format();
+            bad[bad.Length - 2]++;
+            var buff = new DataFrame(1, 1, 1, "{}").format().Concat(bad).Concat(new DataFrame(1, 3, 3, "{}").format()).ToArray();
+            terminal.Write(buff, 0, buff.Length);
+            Assert.Equal(((byte)1, (byte)1, "{}"), NextReceived());
+            Assert.Equal(((byte)3, (byte)3, "{}"), NextReceived());
+        }
+
+        [Fact]
         public void CloseStopsReceivingUntilSendCommandReopens()
         {
             client.Start();
