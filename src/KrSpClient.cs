@@ -13,7 +13,7 @@ namespace KrPosSpSDK
         private SerialPort clientSp;
         private List<byte> buffer = new List<byte>();
         private Queue<DataFrame> dataBuffer = new Queue<DataFrame>();
-        private AutoResetEvent aseve=new AutoResetEvent(false);
+        private AutoResetEvent dataReady=new AutoResetEvent(false);
         private Thread EventThread;
 
         ILogger logger;
@@ -34,7 +34,7 @@ namespace KrPosSpSDK
             while(true)
             {   
                 //如果信号量标识false则一直阻塞
-                if (this.aseve.WaitOne(-1))
+                if (this.dataReady.WaitOne(-1))
                 {
                     //信号量位true时，清空队列，信号量标识false
                     while (true)
@@ -116,7 +116,7 @@ namespace KrPosSpSDK
                 //缓冲区有数据，信号量ready状态
                 if (hasData)
                 {
-                    aseve.Set();
+                    dataReady.Set();
                 }
             }
             catch (Exception ex)
