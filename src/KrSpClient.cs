@@ -34,7 +34,7 @@ namespace KrPosSpSDK
             while(true)
             {   
                 //如果信号量标识false则一直阻塞
-                if (this.dataReady.WaitOne(-1))
+                if (this.dataReady.WaitOne(Timeout.Infinite))
                 {
                     //信号量位true时，清空队列，信号量标识false
                     while (true)
