@@ -169,13 +169,13 @@ namespace KrPosSpSDK
                     //length enough
                     if (len <= package.Count - i)
                     {
-                        byte[] send = new byte[len];
+                        byte[] frame = new byte[len];
                         for (int j = 0; j < len; j++)
                         {
-                            send[j] = package[j + i];
+                            frame[j] = package[j + i];
                         }
                         //add it to ret
-                        dataset.Add(send);
+                        dataset.Add(frame);
                         //remove it from buffer
                         package.RemoveRange(0, len + i);
                         i = 0;
